@@ -1,0 +1,25 @@
+using Photon.Pun;
+using UnityEngine;
+
+public class SpawnPlayers : MonoBehaviourPun
+{
+    public GameObject playerPrefab;
+    public Transform[] spawnPoints;
+
+    void Awake()
+    {
+        // Actor numbers start at 1, so this maps actor 1 to spawn point 0. Higher or reused
+        // numbers fall back to a random point, which may be occupied.
+        int index = PhotonNetwork.LocalPlayer.ActorNumber - 1;
+
+        if (index < 0 || index >= spawnPoints.Length)
+        {
+            index = Random.Range(0, spawnPoints.Length);
+        }
+
+        GameObject _player = PhotonNetwork.Instantiate(playerPrefab.name, spawnPoints[index].position, spawnPoints[index].rotation);
+        // TransferOwnership(0) passes the view to the room rather than to a player.
+        _player.GetComponent<PhotonView>().TransferOwnership(0);
+        PhotonNetwork.LocalPlayer.TagObject = _player.transform;
+    }
+}

@@ -244,6 +244,7 @@ public class ActiveWeapon : MonoBehaviourPun
 		weaponRigidbody.isKinematic = false;
 		weaponRigidbody.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
 		weaponRigidbody.AddForce(dropForce, ForceMode.Impulse);
+		StartCoroutine(StopWeapon(weaponToDrop, weaponRigidbody));
 
 		SetLayerRecursively(weaponToDrop.transform, "WeaponOnGround");
 

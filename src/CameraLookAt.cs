@@ -54,6 +54,7 @@ public class CameraLookAt : MonoBehaviour
     void SetOffset(Vector3 offset)
     {
         ConstraintSource sourceCopy = parentConstraint.GetSource(0);
+        parentConstraint.SetTranslationOffset(0, offset);
         parentConstraint.SetSource(0, sourceCopy); // Actualiza el constraint
     }
 }

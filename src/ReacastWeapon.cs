@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Photon.Pun;
 using System.Linq;
-using Photon.Pun.Demo.PunBasics;
 
 /// <summary>
 /// Networked weapon that moves each bullet as a point with a tracer. Only the owning client uses

@@ -1,0 +1,39 @@
+// Stand-in for UnityEngine (Unity engine): keyboard, buttons and axes, as set by EngineHost.SetInput. Not the real engine.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        LeftShift = 304, LeftControl = 306, Mouse0 = 323, Mouse1 = 324,
+    }
+
+    public static class Input
+    {
+        static HashSet<string> held = new HashSet<string>(), now = new HashSet<string>(), before = new HashSet<string>();
+        static Dictionary<string, float> axes = new Dictionary<string, float>();
+
+        internal static void Set(IEnumerable<string> keys, IDictionary<string, float> values)
+        {
+            held = keys == null ? new HashSet<string>() : new HashSet<string>(keys);
+            axes = values == null ? new Dictionary<string, float>() : new Dictionary<string, float>(values);
+        }
+
+        // Down/Up compare this frame's held set with the previous frame's.
+        internal static void NextFrame() { before = now; now = new HashSet<string>(held); }
+
+        public static bool GetKey(KeyCode key) => now.Contains(key.ToString());
+        public static bool GetKeyDown(KeyCode key) => Down(key.ToString());
+        public static bool GetKeyUp(KeyCode key) => Up(key.ToString());
+        public static bool GetButton(string buttonName) => now.Contains(buttonName);
+        public static bool GetButtonDown(string buttonName) => Down(buttonName);
+        public static bool GetButtonUp(string buttonName) => Up(buttonName);
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+
+        static bool Down(string name) => now.Contains(name) && !before.Contains(name);
+        static bool Up(string name) => !now.Contains(name) && before.Contains(name);
+    }
+}

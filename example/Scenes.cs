@@ -199,6 +199,7 @@ public class Scenes : IPunPrefabPool
         Health health = player.AddComponent<Health>();
         health.hitColliders = new[] { hips, head };
         health.animators = new[] { body, rigController };
+        health.cameraLookAt = cameraLookAt.gameObject;
         CharacterLocomotion locomotion = player.AddComponent<CharacterLocomotion>();
         CharacterAiming aiming = player.AddComponent<CharacterAiming>();
         ReloadWeapon reload = player.AddComponent<ReloadWeapon>();

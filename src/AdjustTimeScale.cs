@@ -26,8 +26,9 @@ public class AdjustTimeScale : MonoBehaviour
         // Vérifie si la molette de la souris bouge vers le bas
         else if (Input.GetAxis("Mouse ScrollWheel") < 0f)
         {
-            // The 0.2 guard stops lowering at about 0.1, so time never fully pauses.
-            if (Time.timeScale >= 0.2f) { Time.timeScale -= 0.1f; }
+            // The 0.15 guard stops lowering at about 0.1, so time never fully pauses (eight steps of
+            // 0.1 leave the float just under 0.2).
+            if (Time.timeScale > 0.15f) { Time.timeScale -= 0.1f; }
             Time.fixedDeltaTime = 0.02f * Time.timeScale;
 
             if (textMesh != null)

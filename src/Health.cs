@@ -13,6 +13,7 @@ public class Health : MonoBehaviourPun
     public float currentHealth;
     private Image hitEffect; // The red overlay on the screen
     private Coroutine damageEffectCoroutine; // Coroutine for managing the value between the screens hit's
+    private Coroutine healingCooldownCoroutine; // Restarted by every hit, so healing waits for the last one
     private Rigidbody[] bodyRigidbodies;
     private Collider[] bodyColliders;
     public Animator[] animators;
@@ -113,7 +114,11 @@ public class Health : MonoBehaviourPun
         }
         else
         {
-            StartCoroutine(HealingCooldown());
+            if (healingCooldownCoroutine != null)
+            {
+                StopCoroutine(healingCooldownCoroutine);
+            }
+            healingCooldownCoroutine = StartCoroutine(HealingCooldown());
         }
     }
 

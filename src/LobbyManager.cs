@@ -82,7 +82,7 @@ public class LobbyManager : MonoBehaviourPunCallbacks
                 ricochetMode.isOn = false;
                 photonView.RPC("UpdateGameMode", RpcTarget.All, "default");
             }
-            else if (!ricochetMode.isOn)
+            else if (!ricochetMode.isOn && PhotonNetwork.IsMasterClient)
             {
                 defaultMode.isOn = true;
             }
@@ -94,7 +94,7 @@ public class LobbyManager : MonoBehaviourPunCallbacks
                 defaultMode.isOn = false;
                 photonView.RPC("UpdateGameMode", RpcTarget.All, "ricochet");
             }
-            else if (!defaultMode.isOn)
+            else if (!defaultMode.isOn && PhotonNetwork.IsMasterClient)
             {
                 ricochetMode.isOn = true;
             }

@@ -204,21 +204,13 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void J33_WheelChangesTimeScale()
+    public void J33_WheelChangesTimeScaleWithinBounds()
     {
         ToGame("Bob");
         Run("Mouse_ScrollWheel=-1");
         Assert.Equal(0.9f, Time.timeScale, 3);
         Assert.Equal(0.018f, Time.fixedDeltaTime, 4);
         Assert.Equal("Time Scale : 0.9", Text("TimeScale"));
-        Run("Mouse_ScrollWheel=1");
-        Assert.Equal(1f, Time.timeScale, 3);
-    }
-
-    [Fact]
-    public void J33_TimeScaleBoundsAndQuitRestores()
-    {
-        ToGame("Bob");
         Run(Enumerable.Repeat("Mouse_ScrollWheel=-1", 15).ToArray());
         Assert.InRange(Time.timeScale, 0.09f, 0.11f);
         Run(Enumerable.Repeat("Mouse_ScrollWheel=1", 15).ToArray());

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode
-    {
-        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        LeftShift = 304, LeftControl = 306, Mouse0 = 323, Mouse1 = 324,
-    }
+    // The keys the scripts read; the host names them as written here.
+    public enum KeyCode { Escape, Alpha1, Alpha2, F, R, V, X, LeftShift }
 
     public static class Input
     {

@@ -109,20 +109,17 @@ namespace UnityEngine
         internal override Vector3 Size => new Vector3(2 * radius, height, 2 * radius);
     }
 
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
     public class CharacterController : Collider
     {
         public float radius = 0.5f, height = 2f;
         internal override Vector3 Size => new Vector3(2 * radius, height, 2 * radius);
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
             if (enabled) transform.position += motion;
-            return CollisionFlags.None;
         }
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Impulse }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -140,15 +137,7 @@ namespace UnityEngine
         public float mass = 1f;
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            velocity += mode switch
-            {
-                ForceMode.Impulse => force / mass,
-                ForceMode.VelocityChange => force,
-                ForceMode.Acceleration => force * Time.fixedDeltaTime,
-                _ => force * Time.fixedDeltaTime / mass,
-            };
-        }
+        // An impulse changes the velocity at once.
+        public void AddForce(Vector3 force, ForceMode mode) => velocity += force / mass;
     }
 }

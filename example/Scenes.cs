@@ -73,6 +73,7 @@ public class Scenes : IPunPrefabPool
     {
         LobbyManager manager = Add<LobbyManager>("LobbyManager");
         AddSceneView(manager, 1);
+        manager.gameObject.AddComponent<PlayerReady>();
         manager.defaultMode = Add<Toggle>("DefaultMode");
         manager.ricochetMode = Add<Toggle>("RicochetMode");
 
@@ -124,11 +125,14 @@ public class Scenes : IPunPrefabPool
         manager.countdownText.gameObject.SetActive(false);
         manager.aimLookAt = AddPoint("AimLookAt", new Vector3(0, 0, 10), manager.mainCamera.transform);
         manager.crossHairTarget = Add<CrossHairTarget>("CrossHairTarget").transform;
+        Add<PointAtAimTarget>("PointAtAimTarget").AimTarget = manager.crossHairTarget;
         manager.wallDetector = AddPoint("WallDetector", new Vector3(0, 0, 1), manager.mainCamera.transform);
         manager.killFeed = Add<TextMeshProUGUI>("KillFeed");
         manager.audioMixer = new AudioMixer("Master", "Steps", "Weapon", "Scream");
 
-        AddSceneView(Add<GameplayManager>("GameplayManager"), 2);
+        GameplayManager gameplayManager = Add<GameplayManager>("GameplayManager");
+        AddSceneView(gameplayManager, 2);
+        AddButton("Leave", gameplayManager.DisconnectLocalPlayer);
 
         SpawnPlayers spawnPlayers = Add<SpawnPlayers>("SpawnPlayers");
         spawnPlayers.playerPrefab = AddHidden("Player");
@@ -147,6 +151,7 @@ public class Scenes : IPunPrefabPool
         menu.screamVolumeSlider = AddSlider("ScreamVolume", menu.OnScreamVolumeChanged);
         menu.settingsPanel = AddHidden("SettingsPanel");
         menu.menuPanel = AddHidden("MenuPanel");
+        AddButton("Settings", menu.ActiveSettingsPanel);
 
         Add<TextMeshProUGUI>("TimeScale").gameObject.AddComponent<AdjustTimeScale>();
 
@@ -155,6 +160,9 @@ public class Scenes : IPunPrefabPool
         CameraLookAt cameraLookAt = constraint.gameObject.AddComponent<CameraLookAt>();
         Serialize(cameraLookAt, "offsetPosition1", new Vector3(0.5f, 0, 0));
         Serialize(cameraLookAt, "offsetPosition2", new Vector3(-0.5f, 0, 0));
+        // The first CameraLookAt is kept across loads and later ones are destroyed, so the buttons call the kept one
+        AddButton("Shoulder1", () => CameraLookAt.Instance.SetOffsetToPosition1());
+        AddButton("Shoulder2", () => CameraLookAt.Instance.SetOffsetToPosition2());
 
         BoxCollider ground = Add<BoxCollider>("Ground");
         ground.transform.position = new Vector3(0, -0.1f, 0);
@@ -268,7 +276,8 @@ public class Scenes : IPunPrefabPool
         raycastWeapon.fireSound = "AS_Fire";
         raycastWeapon.reloadSound = "AS_Reload";
         weapon.AddComponent<WeaponRecoil>().recoilPattern = new[] { new Vector2(0.5f, -1), new Vector2(-0.5f, -1), new Vector2(0, -1.5f) };
-        weapon.AddComponent<Rigidbody>();
+        // Kinematic until dropped: a weapon waits at its spawn point
+        weapon.AddComponent<Rigidbody>().isKinematic = true;
         weapon.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.3f, 0.8f);
         return weapon;
     }

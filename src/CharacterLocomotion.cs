@@ -12,6 +12,7 @@ public class CharacterLocomotion : MonoBehaviourPun
     private ActiveWeapon activeWeapon;
     private ReloadWeapon reloadWeapon;
     private AnimationSync animationSync;
+    private bool wasSprinting;
 
     // IsSprinting is read by ActiveWeapon and CharacterAiming before this script starts, so the
     // references are taken in Awake.
@@ -28,8 +29,13 @@ public class CharacterLocomotion : MonoBehaviourPun
         if (photonView.IsMine)
         {
             bool isSprinting = IsSprinting();
-            // Code 8 is AnimationSync's isSprinting
-            animationSync.SetAnimation(8, -1, isSprinting);
+            // Code 8 is AnimationSync's isSprinting. AnimationSync sends only the last code set, so
+            // it is set only when the state changes.
+            if (isSprinting != wasSprinting)
+            {
+                wasSprinting = isSprinting;
+                animationSync.SetAnimation(8, -1, isSprinting);
+            }
 
             // Movimiento relativo a la dirección en la que mira el personaje
             Vector3 direction = transform.forward * Input.GetAxis("Vertical") + transform.right * Input.GetAxis("Horizontal");

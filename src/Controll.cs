@@ -42,6 +42,12 @@ public class Controll : MonoBehaviour
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
+    // An avatar made after the scene has loaded (a remote player's) gets no sceneLoaded event
+    private void Start()
+    {
+        ActivateScripts();
+    }
+
     private void OnDestroy()
     {
         // Отписка от события при уничтожении объекта

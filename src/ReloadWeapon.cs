@@ -27,6 +27,8 @@ public class ReloadWeapon : MonoBehaviourPun
             if (weapon && !isReloading && Input.GetKeyDown(KeyCode.R))
             {
                 isReloading = true;
+                // ActiveWeapon reads the Fire1 release only while not reloading
+                weapon.StopFiring();
                 animationSync.SetAnimation(4); // reload trigger
                 audioManagerPlayer.PlaySound(weapon.reloadSound, transform.position);
             }

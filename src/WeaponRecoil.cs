@@ -23,6 +23,11 @@ public class WeaponRecoil : MonoBehaviour
 
     public void GenerateRecoil(string weaponName)
     {
+        // The unapplied rest of the previous step comes first
+        if (time > 0)
+        {
+            MoveAxes(time);
+        }
         time = duration;
         recoilStep = recoilPattern[index];
         index = (index + 1) % recoilPattern.Length;
@@ -35,11 +40,16 @@ public class WeaponRecoil : MonoBehaviour
     {
         if (time > 0)
         {
-            float step = Mathf.Min(Time.deltaTime, time) / duration;
-            CinemachinePOV pov = playerCamera.GetCinemachineComponent<CinemachinePOV>();
-            pov.m_HorizontalAxis.Value += recoilStep.x * step;
-            pov.m_VerticalAxis.Value += recoilStep.y * step;
+            MoveAxes(Mathf.Min(Time.deltaTime, time));
             time -= Time.deltaTime;
         }
+    }
+
+    // Moves the camera axes by the part of the step that these seconds of the duration stand for
+    void MoveAxes(float seconds)
+    {
+        CinemachinePOV pov = playerCamera.GetCinemachineComponent<CinemachinePOV>();
+        pov.m_HorizontalAxis.Value += recoilStep.x * seconds / duration;
+        pov.m_VerticalAxis.Value += recoilStep.y * seconds / duration;
     }
 }

@@ -49,7 +49,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void J16_ScriptsDisabledUntilSceneLoaded()
+    public void J16_ScriptsDisabledUntilSceneLoadedOrFirstFrame()
     {
         Transform player = ToGame("Bob");
         GameObject bob = NetworkSide.Instantiate(PhotonNetwork.PlayerList[1], "Player", Vector3.zero, Quaternion.identity);
@@ -57,6 +57,9 @@ public class GameTests : SceneTest
         Assert.All(Scripts(player), s => Assert.True(s.enabled));
         Assert.All(Scripts(bob.transform), s => Assert.False(s.enabled));
         Assert.Equal((true, false), (player.GetComponent<CharacterController>().enabled, bob.GetComponent<CharacterController>().enabled));
+        Run("");
+        Assert.All(Scripts(bob.transform), s => Assert.True(s.enabled));
+        Assert.True(bob.GetComponent<CharacterController>().enabled);
     }
 
     [Fact]
@@ -119,8 +122,13 @@ public class GameTests : SceneTest
     {
         Transform player = ToGame("Bob", "Carl");
         GameObject bob = Remote("Bob", new Vector3(0, 0, 5));
-        Remote("Carl", new Vector3(3, 0, 5));
+        GameObject carl = Remote("Carl", new Vector3(3, 0, 5));
         ReacastWeapon weapon = PickUp();
+        // a remote victim's client sends its DieRPC to this client's copy
+        View(carl.transform).RPC("DieRPC", RpcTarget.AllBuffered);
+        Assert.False(Child<Rigidbody>(carl.transform, "mixamorig:Hips").isKinematic);
+        Assert.Equal(LayerMask.NameToLayer("WeaponOnGround"), Child<Transform>(carl.transform, "mixamorig:Head").gameObject.layer);
+        Assert.False(carl.GetComponent<CharacterController>().enabled);
         View(player).RPC("TakeDamage", RpcTarget.All, 150f, View(bob.transform).ViewID);
         Assert.True(player.GetComponent<Health>().IsDead());
         Assert.True((bool)PhotonNetwork.LocalPlayer.CustomProperties["IsDead"]);
@@ -177,8 +185,7 @@ public class GameTests : SceneTest
     public void J31_DisconnectLoadsMenu()
     {
         ToGame("Bob");
-        Find<GameplayManager>("GameplayManager").DisconnectLocalPlayer();
-        Run("");
+        Run("click Leave", "");
         Assert.False(PhotonNetwork.InRoom);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
     }
@@ -198,7 +205,8 @@ public class GameTests : SceneTest
         Assert.Equal((-20f, 0.1f, 0.5f, 250f), ((float)System.Math.Round(steps, 3), PlayerPrefs.GetFloat("StepsVolume"), PlayerPrefs.GetFloat("CameraSensitivity"), Pov().m_HorizontalAxis.m_MaxSpeed));
         Run("Escape");
         Assert.Equal((true, true, CursorLockMode.None), (menu.menuPanel.activeSelf, Cursor.visible, Cursor.lockState));
-        menu.ActiveSettingsPanel();
+        Run("click Settings");
+        Assert.Equal((true, false), (menu.settingsPanel.activeSelf, menu.menuPanel.activeSelf));
         Run("", "Escape");
         Assert.Equal((false, false, false, CursorLockMode.Locked), (menu.menuPanel.activeSelf, menu.settingsPanel.activeSelf, Cursor.visible, Cursor.lockState));
     }
@@ -229,9 +237,9 @@ public class GameTests : SceneTest
         Run("wait 2");
         Assert.Same(first, Assert.Single(Object.FindObjectsOfType<CameraLookAt>()));
         ParentConstraint constraint = first.GetComponent<ParentConstraint>();
-        first.SetOffsetToPosition2();
+        Run("click Shoulder2");
         Assert.Equal(new Vector3(-0.5f, 0, 0), constraint.GetTranslationOffset(0));
-        first.SetOffsetToPosition1();
+        Run("click Shoulder1");
         Assert.Equal(new Vector3(0.5f, 0, 0), constraint.GetTranslationOffset(0));
     }
 
@@ -275,6 +283,12 @@ public class GameTests : SceneTest
         Assert.False(remote.rigController.IsTriggerSet("reload_weapon"));
         remote.OnPhotonSerializeView(new PhotonStream(false, new object[] { 4 }), default);
         Assert.True(remote.rigController.IsTriggerSet("reload_weapon"));
+
+        PickUp();
+        Run("R", "Vertical=1", "Vertical=1", "Vertical=1");
+        stream = new PhotonStream(true, null);
+        local.OnPhotonSerializeView(stream, default);
+        Assert.Equal(new object[] { 4 }, stream.ToArray());
     }
 
     [Fact]
@@ -312,13 +326,14 @@ public class GameTests : SceneTest
     public void J38_PointsAtAimTargetUnlessTooClose()
     {
         ToGame("Bob");
-        Transform pointer = new GameObject("Pointer").AddComponent<PointAtAimTarget>().transform;
-        Transform target = new GameObject("Target").transform;
-        pointer.GetComponent<PointAtAimTarget>().AimTarget = target;
-        target.position = new Vector3(5, 0, 5);
+        // the crosshair target settles in the first frame after the cameras
+        Run("");
+        Transform pointer = GameObject.Find("PointAtAimTarget").transform;
+        Transform target = GameManager.Instance.crossHairTarget;
+        pointer.position = target.position - new Vector3(5, 0, 5);
         Run("");
         Assert.Equal(45f, pointer.rotation.eulerAngles.y, 2);
-        target.position = new Vector3(0.05f, 0, -0.05f);
+        pointer.position = target.position - new Vector3(0.05f, 0, -0.05f);
         Run("");
         Assert.Equal(45f, pointer.rotation.eulerAngles.y, 2);
     }

@@ -144,7 +144,6 @@ public class LobbyTests : SceneTest
         ToLobby();
         Player bob = NetworkSide.Join("Bob");
         PhotonView view = Find<PhotonView>("LobbyManager");
-        view.gameObject.AddComponent<PlayerReady>();
         view.RPC("UpdatePlayerReadyState", RpcTarget.All, bob.ActorNumber, true);
         Assert.True((bool)bob.CustomProperties["Ready"]);
         Assert.Equal(Color.green, Icon(1).color);
@@ -157,7 +156,6 @@ public class LobbyTests : SceneTest
         Player bob = NetworkSide.Join("Bob");
         NetworkSide.Leave(bob);
         PhotonView view = Find<PhotonView>("LobbyManager");
-        view.gameObject.AddComponent<PlayerReady>();
         view.RPC("UpdatePlayerReadyState", RpcTarget.All, bob.ActorNumber, true);
         Assert.False((bool)bob.CustomProperties["Ready"]);
     }

@@ -61,7 +61,6 @@ public abstract class SceneTest
     {
         Player player = PhotonNetwork.PlayerList.First(p => p.NickName == nick);
         GameObject avatar = NetworkSide.Instantiate(player, "Player", position, Quaternion.identity);
-        avatar.GetComponent<Controll>().ActivateScripts();
         player.SetCustomProperties(new Hashtable { { "IsDead", false } });
         return avatar;
     }

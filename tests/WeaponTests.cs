@@ -126,6 +126,7 @@ public class WeaponTests : SceneTest
         Transform player = ToGame();
         ReacastWeapon weapon = PickUp();
         CinemachinePOV pov = GameManager.Instance.virtualCamera.GetCinemachineComponent<CinemachinePOV>();
+        Vector2 before = new Vector2(pov.m_HorizontalAxis.Value, pov.m_VerticalAxis.Value);
         Hold("Fire1", 60);
         int shots = 30 - weapon.ammoCount;
         Assert.InRange(shots, 12, 13);
@@ -135,6 +136,18 @@ public class WeaponTests : SceneTest
         Assert.Equal("AS_Fire", WeaponSource(player).lastClip.name);
         Assert.Equal("weapon_recoil_rifle", Rig(player).GetPlayedState(1));
         Assert.True(pov.m_VerticalAxis.Value < -10);
+
+        // once the burst's recoil has ended, the axes have moved by all its steps; StartFiring restarts the
+        // pattern after the first shot
+        Run("wait 10");
+        Vector2[] pattern = weapon.recoil.recoilPattern;
+        Vector2 steps = pattern[0];
+        for (int i = 0; i < shots - 1; i++)
+        {
+            steps += pattern[i % pattern.Length];
+        }
+        Assert.Equal(steps.x, pov.m_HorizontalAxis.Value - before.x, 3);
+        Assert.Equal(steps.y, pov.m_VerticalAxis.Value - before.y, 3);
     }
 
     [Fact]
@@ -204,7 +217,7 @@ public class WeaponTests : SceneTest
         ReacastWeapon weapon = PickUp();
         ReloadWeapon reload = player.GetComponent<ReloadWeapon>();
         Hold("Fire1", 10);
-        Run("R");
+        Run("Fire1 R");
         int ammo = weapon.ammoCount;
         Assert.True(reload.isReloading);
         Assert.True(Rig(player).IsTriggerSet("reload_weapon"));
@@ -212,6 +225,8 @@ public class WeaponTests : SceneTest
         Hold("Fire1 Fire2", 10);
         Assert.Equal(ammo, weapon.ammoCount);
         Assert.Equal(0, player.GetComponentInChildren<Rig>().weight);
+        // Fire1 released during the reload
+        Run("");
         Run("anim detach_magazine");
         Assert.False(weapon.magazine.activeSelf);
         Run("anim attach_magazine");
@@ -220,6 +235,8 @@ public class WeaponTests : SceneTest
         Assert.Equal("30", GameManager.Instance.ammoWidget.ammoText.text);
         Assert.False(reload.isReloading);
         Assert.False(Rig(player).IsTriggerSet("reload_weapon"));
+        Run("wait 10");
+        Assert.Equal(30, weapon.ammoCount);
     }
 
     [Fact]
@@ -263,11 +280,9 @@ public class WeaponTests : SceneTest
         Assert.Equal(ammo, weapon.ammoCount);
         Assert.False(GameManager.Instance.ammoWidget.gameObject.activeSelf);
         Assert.Null(player.GetComponent<ActiveWeapon>().GetActiveWeapon());
-        // where the push would have left it
-        body.velocity = Vector3.zero;
-        weapon.transform.position = new Vector3(0, 0.5f, 1.5f);
-        Run("wait 2");
+        Run("wait 120");
         Assert.Equal(0.1f, weapon.transform.position.y, 3);
+        Assert.Equal((Vector3.zero, Quaternion.identity), (body.velocity, weapon.transform.rotation));
     }
 
     [Fact]

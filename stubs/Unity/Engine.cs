@@ -38,6 +38,7 @@ namespace UnityEngine
             for (var todo = Starting(); todo.Count > 0; todo = Starting())
                 foreach (var mb in todo)
                     if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed) { mb.started = true; Call(mb, "Start"); }
+            Physics.Simulate(Time.deltaTime);
             foreach (var mb in Behaviours()) if (Runs(mb)) Call(mb, "Update");
             foreach (var c in coroutines.ToArray())
                 if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) c.done = true;

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine (Unity engine): layers, colliders as axis-aligned boxes, raycasts and plain rigidbodies.
-// No physics simulation. Not the real engine.
+// Stand-in for UnityEngine (Unity engine): layers, colliders as axis-aligned boxes, raycasts and rigidbodies that
+// fall until the ray test finds a collider below them. No other physics simulation. Not the real engine.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +43,24 @@ namespace UnityEngine
 
     public static class Physics
     {
+        internal static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        // Run by the player loop before Update: each body that is not kinematic nor asleep, on an active object,
+        // falls and moves by its velocity; one that meets a collider below it within the step stops on it and
+        // sleeps, so that where a script then puts it, it stays until a force wakes it.
+        internal static void Simulate(float deltaTime)
+        {
+            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (body.isKinematic || body.sleeping) continue;
+                body.velocity += gravity * deltaTime;
+                Vector3 step = body.velocity * deltaTime;
+                if (step.y < 0 && Raycast(body.transform.position, Vector3.down, out RaycastHit hit, -step.y))
+                    (body.transform.position, body.velocity, body.sleeping) = (hit.point, Vector3.zero, true);
+                else body.transform.position += step;
+            }
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
@@ -128,9 +146,10 @@ namespace UnityEngine
         FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112,
     }
 
-    // Plain fields; no integration.
+    // Moved by Physics.Simulate; a force wakes a sleeping body.
     public class Rigidbody : Component
     {
+        internal bool sleeping;
         public bool isKinematic;
         public RigidbodyConstraints constraints;
         public Vector3 velocity, angularVelocity;
@@ -138,6 +157,6 @@ namespace UnityEngine
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         // An impulse changes the velocity at once.
-        public void AddForce(Vector3 force, ForceMode mode) => velocity += force / mass;
+        public void AddForce(Vector3 force, ForceMode mode) { velocity += force / mass; sleeping = false; }
     }
 }

@@ -324,7 +324,7 @@ public class ActiveWeapon : MonoBehaviourPun
 
 			do
 			{
-				yield return new WaitForSeconds(rigController.GetCurrentAnimatorClipInfo(0).Length);
+				yield return new WaitForSeconds(rigController.GetCurrentAnimatorStateInfo(0).length);
 			} while (rigController.GetCurrentAnimatorStateInfo(0).normalizedTime < 1);
 		}
 		isChangingWeapon = false;
@@ -349,7 +349,7 @@ public class ActiveWeapon : MonoBehaviourPun
 
 			do
 			{
-				yield return new WaitForSeconds(rigController.GetCurrentAnimatorClipInfo(0).Length);
+				yield return new WaitForSeconds(rigController.GetCurrentAnimatorStateInfo(0).length);
 			} while (rigController.GetCurrentAnimatorStateInfo(0).normalizedTime < 1);
 
 			isHolstered = false;

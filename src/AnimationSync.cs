@@ -6,6 +6,8 @@ public class AnimationSync : MonoBehaviourPun, IPunObservable
 {
     public Animator rigController;
     private int animationSync;
+    private int animationIndex = -1;
+    private bool animationBoolean;
     private int isSprintingParam = Animator.StringToHash("isSprinting");
 
     public bool isHolstered;
@@ -15,11 +17,22 @@ public class AnimationSync : MonoBehaviourPun, IPunObservable
         if (stream.IsWriting)
         {
             stream.SendNext(animationSync);
+            stream.SendNext(animationIndex);
+            stream.SendNext(animationBoolean);
         }
         else
         {
-            animationSync = (int)stream.ReceiveNext();
-            PlayAnimation(animationSync);
+            int code = (int)stream.ReceiveNext();
+            int index = (int)stream.ReceiveNext();
+            bool boolean = (bool)stream.ReceiveNext();
+            // The stream repeats the last change until the next one, which is played only once
+            if (code != animationSync || index != animationIndex || boolean != animationBoolean)
+            {
+                animationSync = code;
+                animationIndex = index;
+                animationBoolean = boolean;
+                PlayAnimation(code, index, boolean);
+            }
         }
     }
 
@@ -28,6 +41,8 @@ public class AnimationSync : MonoBehaviourPun, IPunObservable
         if (!photonView.IsMine)
             return;
         animationSync = animationCode;
+        animationIndex = index;
+        animationBoolean = boolean;
         PlayAnimation(animationCode, index, boolean);
     }
 

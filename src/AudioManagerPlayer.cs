@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Photon.Pun;
 
-public class AudioManagerPlayer : MonoBehaviourPun
+public class AudioManagerPlayer : MonoBehaviourPun, IPunObservable
 {
     [System.Serializable]
     public class AudioClipEntry
@@ -112,13 +112,18 @@ public class AudioManagerPlayer : MonoBehaviourPun
         {
             stream.SendNext(currentClipId);
             stream.SendNext(currentSoundPosition);
+            // Each sound is sent once; until the next one the stream carries no clip
+            currentClipId = null;
         }
         else
         {
             currentClipId = (string)stream.ReceiveNext();
             currentSoundPosition = (Vector3)stream.ReceiveNext();
 
-            PlaySoundLocally();
+            if (currentClipId != null)
+            {
+                PlaySoundLocally();
+            }
         }
     }
 }

@@ -91,9 +91,10 @@ public class CharacterAiming : MonoBehaviourPun
     [PunRPC]
     private void AssignTagAndLayer()
     {
-        // Actor numbers start at 1, so actor 3 takes index 2 and the tag "Player3". Actor numbers
-        // above 4 go to the else branch.
-        int playerIndex = photonView.Owner.ActorNumber - 1;
+        // The owner's place in the player list, which is ordered by actor number: the third player
+        // takes index 2 and the tag "Player3". Actor numbers pass 4 as players leave and join,
+        // places do not.
+        int playerIndex = System.Array.IndexOf(PhotonNetwork.PlayerList, photonView.Owner);
 
         if (playerIndex < tags.Length)
         {

@@ -24,8 +24,11 @@ public class CrossHairTarget : MonoBehaviour
         ray.direction = mainCamera.transform.forward;
 
         // Moves this object to the point hit by the camera's forward ray, so the aim target sits
-        // on whatever surface is at the view's center.
-        Physics.Raycast(ray, out hitInfo);
+        // on whatever surface is at the view's center, or on the far clip plane when nothing is hit.
+        if (!Physics.Raycast(ray, out hitInfo))
+        {
+            hitInfo.point = ray.GetPoint(mainCamera.farClipPlane);
+        }
 
         transform.position = hitInfo.point;
     }

@@ -18,6 +18,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
     public TextMeshProUGUI alivePlayersText;
     public TextMeshProUGUI killFeed;
     private bool canEnd = false;
+    private Coroutine fadeOutKillFeedCoroutine;
     public int aliveCount;
     public int victimViewID;
     public int killerViewID;
@@ -62,6 +63,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
                 var nickKiller = killer.Owner.NickName;
                 photonView.RPC("UpdateKillFeed", RpcTarget.All, nickKiller, nickVictim);
                 victim.RPC("FindPlace", RpcTarget.All, aliveCount + 1);
+                victimViewID = killerViewID = 0;
             }
             if (photonView.IsMine)
             {
@@ -84,7 +86,11 @@ public class GameplayManager : MonoBehaviourPunCallbacks
         killFeed.text = killInfo + "\n" + killFeed.text;
 
         // Запускаем корутину для плавного исчезновения фида убийств
-        StartCoroutine(FadeOutKillFeed());
+        if (fadeOutKillFeedCoroutine != null)
+        {
+            StopCoroutine(fadeOutKillFeedCoroutine);
+        }
+        fadeOutKillFeedCoroutine = StartCoroutine(FadeOutKillFeed());
     }
 
 
@@ -200,6 +206,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
         targetTextColor.a = 1f; // Устанавливаем конечное значение альфа-канала
 
         victoryText.color = new Color(initialTextColor.r, initialTextColor.g, initialTextColor.b, 0f);
+        initialTextColor.a = 0f; // the fade starts from transparent
 
         float elapsedTime = 0f;
         float fadeDuration = 1f; // Продолжительность плавного изменения (в секундах)
@@ -235,6 +242,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
         targetTextColor.a = 1f; // Устанавливаем конечное значение альфа-канала
 
         victoryText.color = new Color(initialTextColor.r, initialTextColor.g, initialTextColor.b, 0f);
+        initialTextColor.a = 0f; // the fade starts from transparent
 
         float elapsedTime = 0f;
         float fadeDuration = 1f; // Продолжительность плавного изменения (в секундах)
@@ -271,7 +279,10 @@ public class GameplayManager : MonoBehaviourPunCallbacks
             yield return null;
         }
 
-        photonView.RPC("LoadLobbyScene", RpcTarget.All);
+        if (photonView.IsMine)
+        {
+            photonView.RPC("LoadLobbyScene", RpcTarget.All);
+        }
     }
 
     [PunRPC]

@@ -45,9 +45,8 @@ public class LobbyManager : MonoBehaviourPunCallbacks
         readyButton.gameObject.SetActive(true);
         startGameButton.gameObject.SetActive(true);
         startGameButton.interactable = false;
-        // Seeds a "Ready" = false property for the local player; ToggleReadyState,
-        // CheckAllPlayersReady and UpdatePlayerList cast that property to bool and fail if it is
-        // missing.
+        // Seeds a "Ready" = false property for the local player; ToggleReadyState casts that
+        // property to bool and fails if it is missing.
         photonView.RPC("SetPlayerReadyState", RpcTarget.AllBuffered, PhotonNetwork.LocalPlayer.ActorNumber, false);
     }
 
@@ -182,16 +181,15 @@ public class LobbyManager : MonoBehaviourPunCallbacks
     [PunRPC]
     private void SetPlayerReadyState(int actorNumber, bool ready)
     {
-        // GetPlayer returns null for an actor no longer in the room, and the next call would then
-        // throw.
+        // GetPlayer returns null for an actor no longer in the room, who is skipped.
         Player player = PhotonNetwork.CurrentRoom.GetPlayer(actorNumber);
         Hashtable playerProps = new Hashtable { { "Ready", ready } };
-        player.SetCustomProperties(playerProps);
+        player?.SetCustomProperties(playerProps);
     }
 
     /// <summary>
     /// Treats an empty player list as all ready. A player whose "Ready" property has not arrived
-    /// yet makes the cast throw.
+    /// yet counts as not ready.
     /// </summary>
     [PunRPC]
     private void CheckAllPlayersReady()
@@ -199,7 +197,7 @@ public class LobbyManager : MonoBehaviourPunCallbacks
         bool allReady = true;
         foreach (Player player in PhotonNetwork.PlayerList)
         {
-            if (!(bool)player.CustomProperties["Ready"])
+            if (player.CustomProperties["Ready"] is not true)
             {
                 allReady = false;
                 break;
@@ -249,7 +247,7 @@ public class LobbyManager : MonoBehaviourPunCallbacks
         {
             playerNames[i].text = players[i].NickName;
             playerReadyIcons[i].gameObject.SetActive(true);
-            bool isReady = (bool)players[i].CustomProperties["Ready"];
+            bool isReady = players[i].CustomProperties["Ready"] is true;
             playerReadyIcons[i].color = isReady ? Color.green : Color.red;
         }
     }

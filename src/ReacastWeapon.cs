@@ -217,9 +217,9 @@ public class ReacastWeapon : MonoBehaviourPun
         ray.origin = start;
         ray.direction = direction;
 
-        // RaycastAll returns hits in no guaranteed order. The first qualifying hit in the array
-        // ends the segment.
-        foreach (RaycastHit hit in Physics.RaycastAll(ray, distance))
+        // RaycastAll returns hits in no guaranteed order, so they are taken nearest first. The
+        // first qualifying hit ends the segment.
+        foreach (RaycastHit hit in Physics.RaycastAll(ray, distance).OrderBy(h => h.distance))
         {
 
             // Character capsules are skipped so that only per-bone colliders decide body-part
@@ -254,8 +254,10 @@ public class ReacastWeapon : MonoBehaviourPun
                     print("Player Owner: " + transform.gameObject.GetComponentInParent<PhotonView>().Owner);
                     bullet.tracer.transform.position = hit.point;
 
-                    // Sent to all clients with the zone's damage and the shooter's view ID.
-                    heal.photonView.RPC("TakeDamage", RpcTarget.All, damageZones[hitCollider], activeWeapon.photonView.ViewID);
+                    // Sent to all clients with the zone's damage and the shooter's view ID, by the
+                    // shooter's client only, since every client simulates this bullet.
+                    if (photonView.IsMine)
+                        heal.photonView.RPC("TakeDamage", RpcTarget.All, damageZones[hitCollider], activeWeapon.photonView.ViewID);
 
                     activeWeapon.GetComponent<AudioManagerPlayer>().PlaySoundForMe("Hit" , 2f);
 

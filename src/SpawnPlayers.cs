@@ -18,8 +18,8 @@ public class SpawnPlayers : MonoBehaviourPun
         }
 
         GameObject _player = PhotonNetwork.Instantiate(playerPrefab.name, spawnPoints[index].position, spawnPoints[index].rotation);
-        // TransferOwnership(0) passes the view to the room rather than to a player.
-        _player.GetComponent<PhotonView>().TransferOwnership(0);
+        // The player's view stays with the local player, who controls it.
+        _player.GetComponent<PhotonView>().TransferOwnership(PhotonNetwork.LocalPlayer);
         PhotonNetwork.LocalPlayer.TagObject = _player.transform;
     }
 }

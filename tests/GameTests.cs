@@ -44,6 +44,8 @@ public class GameTests : SceneTest
         Run("wait 2");
         Transform player = (Transform)PhotonNetwork.LocalPlayer.TagObject;
         Assert.Equal("Player(Clone)", player.name);
+        // the tag follows the place in the room (second of two players), not the actor number
+        Assert.Equal("Player2", player.tag);
         Assert.Contains(player.position, Enumerable.Range(1, 4).Select(i => GameObject.Find("PlayerSpawn" + i).transform.position));
         Assert.Empty(Object.FindObjectsOfType<ReacastWeapon>());
     }
@@ -270,6 +272,8 @@ public class GameTests : SceneTest
         Transform player = ToGame("Bob");
         AnimationSync local = player.GetComponent<AnimationSync>();
         AnimationSync remote = Remote("Bob", new Vector3(0, 0, 5)).GetComponent<AnimationSync>();
+        remote.OnPhotonSerializeView(new PhotonStream(false, new object[] { 6, 1, false }), default);
+        Assert.Equal(1, remote.rigController.GetInteger("weapon_index"));
         local.SetAnimation(6, 1);
         local.SetAnimation(7);
         local.SetAnimation(10, -1, true);
@@ -278,17 +282,21 @@ public class GameTests : SceneTest
         Assert.Equal((1, true, true, true, true), (local.rigController.GetInteger("weapon_index"), local.rigController.IsTriggerSet("equip"), local.rigController.GetBool("isClipping"), local.rigController.GetBool("holster_weapon"), local.isHolstered));
         PhotonStream stream = new PhotonStream(true, null);
         local.OnPhotonSerializeView(stream, default);
-        Assert.Equal(new object[] { 11 }, stream.ToArray());
+        Assert.Equal(new object[] { 11, -1, false }, stream.ToArray());
         remote.SetAnimation(4);
         Assert.False(remote.rigController.IsTriggerSet("reload_weapon"));
-        remote.OnPhotonSerializeView(new PhotonStream(false, new object[] { 4 }), default);
+        remote.OnPhotonSerializeView(new PhotonStream(false, new object[] { 4, -1, false }), default);
         Assert.True(remote.rigController.IsTriggerSet("reload_weapon"));
+        // the same code again, as the stream repeats it, does not set the trigger again
+        remote.rigController.ResetTrigger("reload_weapon");
+        remote.OnPhotonSerializeView(new PhotonStream(false, new object[] { 4, -1, false }), default);
+        Assert.False(remote.rigController.IsTriggerSet("reload_weapon"));
 
         PickUp();
         Run("R", "Vertical=1", "Vertical=1", "Vertical=1");
         stream = new PhotonStream(true, null);
         local.OnPhotonSerializeView(stream, default);
-        Assert.Equal(new object[] { 4 }, stream.ToArray());
+        Assert.Equal(new object[] { 4, -1, false }, stream.ToArray());
     }
 
     [Fact]
@@ -309,10 +317,11 @@ public class GameTests : SceneTest
         Transform player = ToGame("Bob");
         GameObject bob = Remote("Bob", new Vector3(0, 0, 5));
         Run("");
-        AudioManagerPlayer audio = bob.GetComponent<AudioManagerPlayer>();
+        // the sounds of this client's player, as Bob's copy plays them on another client
         float Volume(string clip, float distance, string source)
         {
-            audio.OnPhotonSerializeView(new PhotonStream(false, new object[] { clip, player.position + new Vector3(distance, 0, 0) }), default);
+            player.GetComponent<AudioManagerPlayer>().PlaySound(clip, player.position + new Vector3(distance, 0, 0));
+            Serialize(player, bob.transform);
             return Child<AudioSource>(bob.transform, source).lastVolume;
         }
         Assert.Equal(1f, Volume("Step", 3, "StepsSource"));
@@ -320,6 +329,9 @@ public class GameTests : SceneTest
         Assert.Equal(0f, Volume("Step", 30, "StepsSource"));
         Assert.Equal(1 - 25 / 45f, Volume("AS_Fire", 30, "WeaponSource"), 3);
         Assert.Equal(0f, Volume("AS_Fire", 51, "WeaponSource"));
+        // a sound is sent once
+        Serialize(player, bob.transform);
+        Assert.Equal(2, Child<AudioSource>(bob.transform, "WeaponSource").playCount);
     }
 
     [Fact]

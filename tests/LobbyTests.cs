@@ -73,6 +73,18 @@ public class LobbyTests : SceneTest
     }
 
     [Fact]
+    public void J09_PlayerWithoutReadyCountsAsNotReady()
+    {
+        // the host's Ready has not reached this client yet
+        NetworkSide.OpenRoom("arena", "Host");
+        ToMenu();
+        Run("type InputJoin arena", "type InputNickname Me", "", "click Join", "wait 2", "click Ready");
+        Assert.Equal(("Host", "Me"), (Name(0), Name(1)));
+        Assert.Equal((Color.red, Color.green), (Icon(0).color, Icon(1).color));
+        Assert.False(Find<Button>("Start").interactable);
+    }
+
+    [Fact]
     public void J10_MasterTogglesChooseGameMode()
     {
         ToLobby();
@@ -157,6 +169,7 @@ public class LobbyTests : SceneTest
         NetworkSide.Leave(bob);
         PhotonView view = Find<PhotonView>("LobbyManager");
         view.RPC("UpdatePlayerReadyState", RpcTarget.All, bob.ActorNumber, true);
+        view.RPC("SetPlayerReadyState", RpcTarget.All, bob.ActorNumber, true);
         Assert.False((bool)bob.CustomProperties["Ready"]);
     }
 }

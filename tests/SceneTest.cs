@@ -65,6 +65,22 @@ public abstract class SceneTest
         return avatar;
     }
 
+    // PUN's serialization: the observed components of a view write one stream, which the same components of
+    // another client's copy read in the same order
+    protected static void Serialize(Component from, Component to)
+    {
+        PhotonStream stream = new PhotonStream(true, null);
+        foreach (IPunObservable observed in from.GetComponents<IPunObservable>())
+        {
+            observed.OnPhotonSerializeView(stream, default);
+        }
+        PhotonStream received = new PhotonStream(false, stream.ToArray());
+        foreach (IPunObservable observed in to.GetComponents<IPunObservable>())
+        {
+            observed.OnPhotonSerializeView(received, default);
+        }
+    }
+
     // Picks up the weapon in front of the local player, then lets the equip animation end
     protected static ReacastWeapon PickUp()
     {

@@ -101,6 +101,11 @@ public class WeaponTests : SceneTest
         Remote("Bob", new Vector3(0, 0, 5));
         Run("wait 1");
         Near(new Vector3(0, 1.6f, 4.88f), target.position);
+        // nothing is hit looking up: the target goes to the far clip plane
+        GameManager.Instance.virtualCamera.GetCinemachineComponent<CinemachinePOV>().m_VerticalAxis.Value = -60;
+        Run("wait 2");
+        Transform camera = GameManager.Instance.mainCamera.transform;
+        Near(camera.position + camera.forward * 1000, target.position);
     }
 
     [Fact]
@@ -180,6 +185,20 @@ public class WeaponTests : SceneTest
         Run("Fire1", "wait 30");
         Assert.Equal(1, weapon.hitEffect.emitCount);
         Assert.Equal(9.9f, weapon.hitEffect.transform.position.z, 2);
+    }
+
+    [Fact]
+    public void J23_OnlyShootersClientSendsDamage()
+    {
+        Transform player = ToGame("Bob");
+        GameObject bob = Remote("Bob", new Vector3(3, 0, 5));
+        ReacastWeapon weapon = Object.FindObjectsOfType<ReacastWeapon>().First();
+        Run("");
+        bob.GetComponent<PhotonView>().RPC("Equip", RpcTarget.All, weapon.photonView.ViewID);
+        // Bob's shot at this client's player, which this client simulates too
+        weapon.photonView.RPC("RPC_Fire", RpcTarget.All, new Vector3(0, 1, 3), new Vector3(0, 0, -1000));
+        weapon.photonView.RPC("UpdateBullets", RpcTarget.All, 0.02f);
+        Assert.Equal(100f, player.GetComponent<Health>().currentHealth);
     }
 
     [Fact]

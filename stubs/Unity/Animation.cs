@@ -8,9 +8,8 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public float normalizedTime => 1f;
+        public float length => 0f;
     }
-
-    public struct AnimatorClipInfo { }
 
     public class Animator : Behaviour
     {
@@ -47,7 +46,6 @@ namespace UnityEngine
         public string GetPlayedState(int layer) => states.TryGetValue(layer, out var s) ? s : null;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
     }
 }
 

@@ -67,11 +67,11 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
             var hits = RaycastAll(ray, maxDistance, layerMask);
-            hitInfo = hits.FirstOrDefault();
+            hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
             return hits.Length > 0;
         }
 
-        // Nearest first. A ray that starts inside a box does not hit it.
+        // In the order the objects were made, not by distance. A ray that starts inside a box does not hit it.
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
             var hits = new List<RaycastHit>();
@@ -83,7 +83,7 @@ namespace UnityEngine
                     if (c.enabled && Intersect(c, ray, out float d, out Vector3 n) && d <= maxDistance)
                         hits.Add(new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = c });
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            return hits.ToArray();
         }
 
         static bool Intersect(Collider c, Ray ray, out float dist, out Vector3 normal)

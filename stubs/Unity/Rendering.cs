@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
         public int cullingMask = -1;
 
         // The first enabled camera tagged "MainCamera" on an active object.

@@ -277,9 +277,9 @@ public class ActiveWeapon : MonoBehaviourPun
 
 	void ToggleActiveWeapon()
 	{
-		bool isHosltered = GetBool("holster_weapon");
+		bool isWeaponHolstered = GetBool("holster_weapon");
 
-		if (isHosltered)
+		if (isWeaponHolstered)
 		{ //activate current weapon
 			StartCoroutine(ActivateWeapon(activeWeaponIndex));
 		}

@@ -67,8 +67,8 @@ public class CharacterAiming : MonoBehaviourPun
         virtualCamera = GameManager.Instance.virtualCamera;
 
         // Ajustar el valor de la sensibilidad en la cámara virtual por parte del jugador.
-        float cameraSensXp = PlayerPrefs.GetFloat("CameraSensitivity");
-        SetSensitivity(cameraSensXp);
+        float cameraSensitivity = PlayerPrefs.GetFloat("CameraSensitivity");
+        SetSensitivity(cameraSensitivity);
 
     }
 
@@ -128,20 +128,20 @@ public class CharacterAiming : MonoBehaviourPun
         // Obtenemos el String de la Layer
         string playerLayer = string.Format("Player{0}", playerNumber);
         // Asignamos el número de la Layer dependiendo de su nombre
-        int newLayer1 = LayerMask.NameToLayer(playerLayer);
+        int newPlayerLayer = LayerMask.NameToLayer(playerLayer);
         // Asignamos que pertenece a la Layer del jugador correspondiente
-        SetLayerRecursively(gameObject.transform, newLayer1);
+        SetLayerRecursively(gameObject.transform, newPlayerLayer);
 
         //Asignar máscara de Weapon del jugador
         string invisibleLayer = string.Format("Invisible{0}", playerNumber);
-        int newLayer2 = LayerMask.NameToLayer(invisibleLayer);
+        int newInvisibleLayer = LayerMask.NameToLayer(invisibleLayer);
 
         string weaponLayer = string.Format("Weapon{0}", playerNumber);
 
 
         // The head goes on the Invisible layer, which neither of the owner's cameras draws. The
         // owner never sees their own head, while other clients still render it.
-        head.gameObject.layer = newLayer2;
+        head.gameObject.layer = newInvisibleLayer;
 
 
         // Verificar si el personaje es el propietario local y ajustar la mascara de capas de la cámara
@@ -193,7 +193,7 @@ public class CharacterAiming : MonoBehaviourPun
             // Detecta si existe un arma y se está apuntando, además controla que el jugador no se encuentre ni recargando ni "Sprinting"
             if (aimLayer && !wallDetection.isNearWall && activeWeapon.GetActiveWeapon() && !reloadWeapon.isReloading && !activeWeapon.isHolstered && !activeWeapon.isChangingWeapon && Input.GetButton("Fire2") && !isSprinting)
             {
-                EnetrCycle();
+                EnterCycle();
             }
             else
             {
@@ -215,7 +215,7 @@ public class CharacterAiming : MonoBehaviourPun
     }
 
     // Funciones que acaban desviando la vista de la camara en tercera persona al la del arma, con una interpolación lineal
-    public void EnetrCycle()
+    public void EnterCycle()
     {
         // Each step is frame time divided by the duration. With 0.3 s at 60 fps that is about
         // 0.056 per frame, so a full raise or drop takes about 0.3 s.

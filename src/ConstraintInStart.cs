@@ -42,7 +42,7 @@ public class ConstraintInStart : MonoBehaviourPun, IPunObservable
             virtualCamera = GameManager.Instance.virtualCamera;
             // Only the owner binds the shared scene camera to this character, so remote copies
             // never take it over.
-            AddVirualCamera();
+            AddVirtualCamera();
         }
     }
 
@@ -87,7 +87,7 @@ public class ConstraintInStart : MonoBehaviourPun, IPunObservable
     }
 
     // Función que asigna el Follow de la camara virtual
-    private void AddVirualCamera()
+    private void AddVirtualCamera()
     {
         virtualCamera.Follow = cameraLookAt;
     }

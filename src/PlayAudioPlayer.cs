@@ -7,7 +7,7 @@ public class PlayAudioPlayer : MonoBehaviourPun
     /// <summary>
     /// GetComponentInParent runs again on every access.
     /// </summary>
-    private AudioManagerPlayer am => GetComponentInParent<AudioManagerPlayer>();
+    private AudioManagerPlayer audioManagerPlayer => GetComponentInParent<AudioManagerPlayer>();
     public string step;
 
     /// <summary>
@@ -18,7 +18,7 @@ public class PlayAudioPlayer : MonoBehaviourPun
     {
         if (other.CompareTag("Ground") || other.CompareTag("Environment"))
         {
-            am.PlaySound(step, gameObject.transform.position);
+            audioManagerPlayer.PlaySound(step, gameObject.transform.position);
         }
     }
 }

@@ -240,10 +240,10 @@ public class ReacastWeapon : MonoBehaviourPun
             if (damageZones.ContainsKey(hitCollider))
             {
 
-                Health heal = hit.collider.GetComponentInParent<Health>();
+                Health health = hit.collider.GetComponentInParent<Health>();
                 
                 // damage si la balle touche un joueur ennemi
-                PhotonView enemyPlayerView = heal.transform.GetComponent<PhotonView>();
+                PhotonView enemyPlayerView = health.transform.GetComponent<PhotonView>();
                 PhotonView playerView = transform.gameObject.GetComponentInParent<PhotonView>();
 
                 // Hits on the shooter's own body parts fall through, and the loop checks the next
@@ -257,7 +257,7 @@ public class ReacastWeapon : MonoBehaviourPun
                     // Sent to all clients with the zone's damage and the shooter's view ID, by the
                     // shooter's client only, since every client simulates this bullet.
                     if (photonView.IsMine)
-                        heal.photonView.RPC("TakeDamage", RpcTarget.All, damageZones[hitCollider], activeWeapon.photonView.ViewID);
+                        health.photonView.RPC("TakeDamage", RpcTarget.All, damageZones[hitCollider], activeWeapon.photonView.ViewID);
 
                     activeWeapon.GetComponent<AudioManagerPlayer>().PlaySoundForMe("Hit" , 2f);
 
@@ -265,9 +265,9 @@ public class ReacastWeapon : MonoBehaviourPun
                     {
                         // Death from this hit may not be registered yet, so the coroutine shows
                         // the kill marker once Health reports death.
-                        bool amDead = heal.IsDead();
+                        bool amDead = health.IsDead();
                         activeWeapon.GetComponent<Markers>().HitMarker(amDead);
-                        StartCoroutine(UpdateMarkerOnDeath(heal));
+                        StartCoroutine(UpdateMarkerOnDeath(health));
                     }
 
                     bullet.time = maxLifeTime;

@@ -17,9 +17,9 @@ public class SpawnPlayers : MonoBehaviourPun
             index = Random.Range(0, spawnPoints.Length);
         }
 
-        GameObject _player = PhotonNetwork.Instantiate(playerPrefab.name, spawnPoints[index].position, spawnPoints[index].rotation);
+        GameObject player = PhotonNetwork.Instantiate(playerPrefab.name, spawnPoints[index].position, spawnPoints[index].rotation);
         // The player's view stays with the local player, who controls it.
-        _player.GetComponent<PhotonView>().TransferOwnership(PhotonNetwork.LocalPlayer);
-        PhotonNetwork.LocalPlayer.TagObject = _player.transform;
+        player.GetComponent<PhotonView>().TransferOwnership(PhotonNetwork.LocalPlayer);
+        PhotonNetwork.LocalPlayer.TagObject = player.transform;
     }
 }

@@ -140,11 +140,10 @@ public class ActiveWeapon : MonoBehaviourPun
 		if (currentWeaponInSlot)
 		{
 			//drop current weapon if any
-			ReacastWeapon w = currentWeaponInSlot;
-			w.StopFiring();
+			currentWeaponInSlot.StopFiring();
 
 			//drop weapon rpc call
-			int ammo_count = w.ammoCount;
+			int ammo_count = currentWeaponInSlot.ammoCount;
 			int weapon_view_id = currentWeaponInSlot.photonView.ViewID;
 
 			photonView.RPC("DropWeapon", RpcTarget.AllBuffered, weapon_view_id, ammo_count);

@@ -78,13 +78,11 @@ public class CharacterAiming : MonoBehaviourPun
     /// </summary>
     public void SetSensitivity(float newSensitivity)
     {
-        float newCameraSensXp = newSensitivity;
-
         // Obtenemos el componente cinemachinePOV de la cámara virtual
         CinemachinePOV pov = virtualCamera.GetCinemachineComponent<CinemachinePOV>();
 
-        pov.m_HorizontalAxis.m_MaxSpeed = 500f * newCameraSensXp;
-        pov.m_VerticalAxis.m_MaxSpeed = 500f * newCameraSensXp;
+        pov.m_HorizontalAxis.m_MaxSpeed = 500f * newSensitivity;
+        pov.m_VerticalAxis.m_MaxSpeed = 500f * newSensitivity;
     }
 
     // Rpc que asigna el tag correcto a cada jugador dependiendo de su orden de unión a la sala
@@ -141,7 +139,7 @@ public class CharacterAiming : MonoBehaviourPun
 
         // The head goes on the Invisible layer, which neither of the owner's cameras draws. The
         // owner never sees their own head, while other clients still render it.
-        head.gameObject.layer = newInvisibleLayer;
+        head.layer = newInvisibleLayer;
 
 
         // Verificar si el personaje es el propietario local y ajustar la mascara de capas de la cámara

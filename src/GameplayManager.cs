@@ -35,7 +35,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
         alivePlayersText = GameManager.Instance.alivePlayersText;
         killFeed = GameManager.Instance.killFeed;
 
-        winUI.gameObject.SetActive(false);
+        winUI.SetActive(false);
         victoryText.gameObject.SetActive(false);
 
         Hashtable hash = new Hashtable
@@ -132,7 +132,6 @@ public class GameplayManager : MonoBehaviourPunCallbacks
             canEnd = true;
             var deadPlayerView = PhotonView.Find(playerViewID);
             var playerOwner = deadPlayerView.Owner;
-            var playerObject = deadPlayerView.gameObject;
             photonView.RPC("SetPlayerState", RpcTarget.AllBuffered, playerOwner, true);
         }
     }
@@ -193,7 +192,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
 
     private IEnumerator AnnounceVictoryCoroutine(Player winner)
     {
-        winUI.gameObject.SetActive(true);
+        winUI.SetActive(true);
         victoryText.gameObject.SetActive(true);
 
         // Устанавливаем текст для победы
@@ -230,7 +229,7 @@ public class GameplayManager : MonoBehaviourPunCallbacks
 
     private IEnumerator AnnounceDrawCoroutine()
     {
-        winUI.gameObject.SetActive(true);
+        winUI.SetActive(true);
         victoryText.gameObject.SetActive(true);
 
         // Устанавливаем текст для ничьей

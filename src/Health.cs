@@ -194,13 +194,13 @@ public class Health : MonoBehaviourPun
 
         int newLayer = LayerMask.NameToLayer("WeaponOnGround");
 
-        foreach (Transform child in gameObject.transform)
+        foreach (Transform child in transform)
         {
             SetLayerRecursively(child, newLayer);
         }
 
-        gameObject.transform.GetComponent<CharacterController>().enabled = false;
-        gameObject.transform.GetComponent<CharacterAiming>().enabled = false;
+        GetComponent<CharacterController>().enabled = false;
+        GetComponent<CharacterAiming>().enabled = false;
 
         if (photonView.IsMine)
         {

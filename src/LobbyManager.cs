@@ -150,7 +150,6 @@ public class LobbyManager : MonoBehaviourPunCallbacks
     {
         if (changedProps.ContainsKey("Ready"))
         {
-            bool ready = (bool)changedProps["Ready"];
             photonView.RPC("UpdatePlayerList", RpcTarget.AllBuffered);
             photonView.RPC("CheckAllPlayersReady", RpcTarget.AllBuffered);
         }

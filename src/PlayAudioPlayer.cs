@@ -18,7 +18,7 @@ public class PlayAudioPlayer : MonoBehaviourPun
     {
         if (other.CompareTag("Ground") || other.CompareTag("Environment"))
         {
-            audioManagerPlayer.PlaySound(step, gameObject.transform.position);
+            audioManagerPlayer.PlaySound(step, transform.position);
         }
     }
 }

@@ -243,15 +243,15 @@ public class ReacastWeapon : MonoBehaviourPun
                 Health health = hit.collider.GetComponentInParent<Health>();
                 
                 // damage si la balle touche un joueur ennemi
-                PhotonView enemyPlayerView = health.transform.GetComponent<PhotonView>();
-                PhotonView playerView = transform.gameObject.GetComponentInParent<PhotonView>();
+                PhotonView enemyPlayerView = health.GetComponent<PhotonView>();
+                PhotonView playerView = GetComponentInParent<PhotonView>();
 
                 // Hits on the shooter's own body parts fall through, and the loop checks the next
                 // hit.
                 if (enemyPlayerView.Owner != playerView.Owner)
                 {
                     print("Enemy Owner: " + enemyPlayerView.Owner);
-                    print("Player Owner: " + transform.gameObject.GetComponentInParent<PhotonView>().Owner);
+                    print("Player Owner: " + playerView.Owner);
                     bullet.tracer.transform.position = hit.point;
 
                     // Sent to all clients with the zone's damage and the shooter's view ID, by the
@@ -265,8 +265,7 @@ public class ReacastWeapon : MonoBehaviourPun
                     {
                         // Death from this hit may not be registered yet, so the coroutine shows
                         // the kill marker once Health reports death.
-                        bool amDead = health.IsDead();
-                        activeWeapon.GetComponent<Markers>().HitMarker(amDead);
+                        activeWeapon.GetComponent<Markers>().HitMarker(health.IsDead());
                         StartCoroutine(UpdateMarkerOnDeath(health));
                     }
 
@@ -346,7 +345,7 @@ public class ReacastWeapon : MonoBehaviourPun
     public void RPC_Fire(Vector3 position, Vector3 velocity){
 
         //Lecteurs de son de la balle lorsqu'elle est tirée
-        activeWeapon.GetComponent<AudioManagerPlayer>().PlaySound(fireSound , this.gameObject.transform.position);
+        activeWeapon.GetComponent<AudioManagerPlayer>().PlaySound(fireSound , transform.position);
         //Création de la balle pour chaque joueur
         Bullet bullet = CreateBullet(position, velocity);
         bullets.Add(bullet);

@@ -54,10 +54,10 @@ public class WallDetection : MonoBehaviourPun
     void CheckWallProximity() {
         
         RaycastHit hit;
-        Vector3 headToDetector = detector.position - head.transform.position;
+        Vector3 headToDetector = detector.position - head.position;
 
         // Tirer un raycast depuis la tête
-        if (Physics.Raycast(head.transform.position, headToDetector, out hit, headToDetector.magnitude, wallLayer)) {
+        if (Physics.Raycast(head.position, headToDetector, out hit, headToDetector.magnitude, wallLayer)) {
             isNearWall = true;
         } else {
             isNearWall = false;

@@ -128,7 +128,7 @@ public class CharacterAiming : MonoBehaviourPun
         // Asignamos el número de la Layer dependiendo de su nombre
         int newPlayerLayer = LayerMask.NameToLayer(playerLayer);
         // Asignamos que pertenece a la Layer del jugador correspondiente
-        SetLayerRecursively(gameObject.transform, newPlayerLayer);
+        SetLayerRecursively(transform, newPlayerLayer);
 
         //Asignar máscara de Weapon del jugador
         string invisibleLayer = string.Format("Invisible{0}", playerNumber);
